@@ -30,6 +30,39 @@ namespace PDFLight.Classes {
 		public int     BookmarkWindowY { get; set; }
 		public int     BookmarkWindowWidth { get; set; }
 		public int     BookmarkWindowHeight { get; set; }
+		public bool    FavoritesEnabled { get; set; } = true;
+		public bool    HistoryEnabled { get; set; } = true;
+		public List<Favorite> Favorites { get; set; } = new();
+		public Dictionary<string, DateTime> RecentFiles { get; set; } = new();
+		public bool    FavoritesCollapsed { get; set; }
+		public bool    RecentCollapsed { get; set; }
+
+		/// <summary>settings.json in the user's application-data folder.</summary>
+		public static string SettingsPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PDFlight", "settings.json");
+
+		/// <summary>The settings read at start; a missing or unreadable file gives the defaults.</summary>
+		public static AppSettings Current { get; } = Load();
+
+		private static AppSettings Load() {
+			try {
+				return JsonSerializer.Deserialize(File.ReadAllBytes(SettingsPath), AppSettingsJsonContext.Default.AppSettings) ?? new AppSettings();
+			} catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or JsonException) {
+				return new AppSettings();
+			}
+		}
+
+		public void Save() {
+			Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath)!);
+			string temp = SettingsPath + ".tmp";
+			File.WriteAllBytes(temp, JsonSerializer.SerializeToUtf8Bytes(this, AppSettingsJsonContext.Default.AppSettings));
+			File.Move(temp, SettingsPath, true);
+		}
+	}
+
+	/// <summary>A favourite on the start page: the file and the name it is listed under.</summary>
+	public sealed class Favorite {
+		public string  Path { get; set; } = "";
+		public string  Name { get; set; } = "";
 	}
 
 	[JsonSourceGenerationOptions(WriteIndented = true)]

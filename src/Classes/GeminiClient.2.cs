@@ -29,7 +29,9 @@ internal static partial class GeminiClient
     public const string TermsUrl = "https://ai.google.dev/gemini-api/terms";
     public const string KeyUrl = "https://aistudio.google.com/app/apikey";
 
-    private const string BaseUrl = "https://generativelanguage.googleapis.com/v1beta/";
+    /// <summary>Google's address, or the one the environment variable PDFLIGHT_GEMINI_URL names.</summary>
+    private static readonly string BaseUrl = Environment.GetEnvironmentVariable("PDFLIGHT_GEMINI_URL") is { Length: > 0 } url
+        ? url.TrimEnd('/') + "/" : "https://generativelanguage.googleapis.com/v1beta/";
 
     /// <summary>
     /// The model a freshly entered key should have, according to Google's model list.
@@ -318,7 +320,7 @@ internal static partial class GeminiClient
             bool reportedOnce = false;
             try
             {
-                await using Stream stream = await response.Content.ReadAsStreamAsync(idle.Token);
+                using Stream stream = await response.Content.ReadAsStreamAsync(idle.Token);
                 using var reader = new StreamReader(stream, Encoding.UTF8);
                 while (await reader.ReadLineAsync(idle.Token) is { } line)
                 {
@@ -600,9 +602,9 @@ internal static partial class GeminiClient
         if (code == HttpStatusCode.PaymentRequired || IsBillingProblem(error))
             return GeminiFailure.Other;
         if (code == HttpStatusCode.TooManyRequests || error.Status == "RESOURCE_EXHAUSTED")
-            return GeminiFailure.Quota;
+            return GeminiFailure.QuotaExceeded;
         if (code == HttpStatusCode.NotFound)
-            return GeminiFailure.ModelUnavailable;
+            return GeminiFailure.ModelNotFound;
         // A 400 that is not about the key but mentions thinking: the model does not take the thinking setting.
         if (code == HttpStatusCode.BadRequest && error.Reason is not ("API_KEY_INVALID" or "API_KEY_SERVICE_BLOCKED"))
         {

@@ -14,6 +14,8 @@ internal enum GeminiFailure
     MissingKey,
     InvalidKey,
     UnreadablePdf,
+    InvalidRequest,
+    Timeout,
 }
 
 internal sealed class GeminiException : Exception

@@ -269,11 +269,13 @@ internal sealed class AnnotationListView : ScrollableControl
         Relayout();
     }
 
+#if NET
     protected override void OnDpiChangedAfterParent(EventArgs e)
     {
         base.OnDpiChangedAfterParent(e);
         Relayout();
     }
+#endif
 
     protected override void Dispose(bool disposing)
     {

@@ -268,12 +268,14 @@ internal sealed class AttachmentListView : ScrollableControl
     }
 
     /// <summary>Recomputes the layout after the DPI changed.</summary>
+#if NET
     protected override void OnDpiChangedAfterParent(EventArgs e)
     {
         base.OnDpiChangedAfterParent(e);
 
         Relayout();
     }
+#endif
 
     /// <summary>Releases the fonts the list created itself.</summary>
     protected override void Dispose(bool disposing)

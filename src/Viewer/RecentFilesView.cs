@@ -419,11 +419,13 @@ namespace PDFLight.Viewer
             Rebuild();
         }
 
+#if NET
         protected override void OnDpiChangedAfterParent(EventArgs e)
         {
             base.OnDpiChangedAfterParent(e);
             Rebuild();
         }
+#endif
 
         protected override void Dispose(bool disposing)
         {
