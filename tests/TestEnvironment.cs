@@ -1,0 +1,63 @@
+using System.Runtime.CompilerServices;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PDFLight.Tests;
+
+/// <summary>Settings, stores and caches of the tests go to a temporary home, set before any of them is read.</summary>
+internal static class TestEnvironment
+{
+    public static readonly string Home = Path.Combine(Path.GetTempPath(), "pdflight-tests-" + Guid.NewGuid().ToString("N")[..8]);
+
+    [ModuleInitializer]
+    internal static void Initialize()
+    {
+        Directory.CreateDirectory(Home);
+        Environment.SetEnvironmentVariable("HOME", Home);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
+        // As Program does before anything else.
+        PdfSharp.PdfSharpLicense.SetAgplLicense();
+    }
+
+    /// <summary>A new empty folder for one test.</summary>
+    public static string Folder()
+    {
+        string folder = Path.Combine(Home, Guid.NewGuid().ToString("N")[..8]);
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    /// <summary>A PDF of blank A4 pages, written with PDFsharp.</summary>
+    public static string BlankPdf(string folder, string name, int pages)
+    {
+        using var document = new PdfSharp.Pdf.PdfDocument();
+        for (int i = 0; i < pages; i++)
+            document.AddPage();
+        string path = Path.Combine(folder, name);
+        document.Save(path);
+        return path;
+    }
+
+    /// <summary>Closes the next modal dialog that opens (a message) and hands back its texts.</summary>
+    public static List<string> CloseNextDialog(Form owner)
+    {
+        var texts = new List<string>();
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (_, _) =>
+        {
+            Form? dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f != owner);
+            if (dialog == null)
+                return;
+            timer.Dispose();
+            texts.AddRange(AllTexts(dialog));
+            dialog.Close();
+        };
+        timer.Start();
+        return texts;
+    }
+
+    private static IEnumerable<string> AllTexts(Control control)
+        => new[] { control.Text }.Concat(control.Controls.Cast<Control>().SelectMany(AllTexts));
+}
