@@ -47,11 +47,11 @@ public class MainFormTests
         form.Show();
         Pump(() => form.Text.StartsWith("three.pdf"));
         Assert.False(Find<StartPage>(form).Visible);
-        Assert.Equal("1", Item(form, "1").Text);
+        Assert.Equal("1 / 3", Item(form, "1 / 3").Text);
 
         Task next = form.GoToPageAsync(1);
         Pump(() => next.IsCompleted);
-        Assert.Contains(Find<ToolStrip>(form).Items.Cast<ToolStripItem>(), i => i.Text == "2");
+        Assert.Contains(Find<ToolStrip>(form).Items.Cast<ToolStripItem>(), i => i.Text == "2 / 3");
 
         ((ToolStripButton)Item(form, "Schließen")).PerformClick();
         Pump(() => Find<StartPage>(form).Visible);

@@ -36,7 +36,6 @@ internal sealed partial class MainForm : Form
     private readonly ToolStripButton btnSaveAs = new("Speichern unter…");
     private readonly ToolStripButton btnClose = new("Schließen");
     private readonly ToolStripButton btnPrevious = new("◀") { ToolTipText = "Vorherige Seite" };
-    private readonly ToolStripTextBox textPage = new() { AutoSize = false, Width = 40, TextBoxTextAlign = HorizontalAlignment.Center };
     private readonly ToolStripLabel labelPageCount = new();
     private readonly ToolStripButton btnNext = new("▶") { ToolTipText = "Nächste Seite" };
     private readonly ToolStripButton btnRotate = new("Drehen…") { ToolTipText = "Seiten drehen" };
@@ -68,7 +67,7 @@ internal sealed partial class MainForm : Form
         MinimumSize = new Size(480, 360);
 
         toolStrip.Items.AddRange([btnOpen, btnSave, btnSaveAs, btnClose, new ToolStripSeparator(),
-            btnPrevious, textPage, labelPageCount, btnNext, new ToolStripSeparator(), btnRotate]);
+            btnPrevious, labelPageCount, btnNext, new ToolStripSeparator(), btnRotate]);
         btnOpen.Click += (_, _) => OpenDialog();
         btnSave.Click += async (_, _) => await SaveAsync(documentPath);
         btnSaveAs.Click += async (_, _) => await SaveAsAsync();
@@ -76,7 +75,6 @@ internal sealed partial class MainForm : Form
         btnPrevious.Click += async (_, _) => await GoToPageAsync(currentPage - 1);
         btnNext.Click += async (_, _) => await GoToPageAsync(currentPage + 1);
         btnRotate.Click += async (_, _) => await RotateAsync();
-        textPage.KeyDown += TextPage_KeyDown;
 
         sidebar.TabPages.Add(Tab("Anmerkungen", annotationPanel));
         sidebar.TabPages.Add(Tab("Anhänge", attachmentPanel));
@@ -258,6 +256,7 @@ internal sealed partial class MainForm : Form
         startPage.Deactivate();
         startPage.Visible = false;
         split.Visible = true;
+        split.SplitterDistance = Math.Max(split.Panel1MinSize, split.Width - 300);
         UpdateCommands();
         pageView.Focus();
         await RefreshPageAsync();
@@ -355,14 +354,13 @@ internal sealed partial class MainForm : Form
         Text = open
             ? (document!.Modified ? "*" : "") + Path.GetFileName(documentPath) + " – " + Application.ProductName
             : Application.ProductName;
-        foreach (ToolStripItem item in new ToolStripItem[] { btnSave, btnSaveAs, btnClose, btnPrevious, textPage, labelPageCount, btnNext, btnRotate })
+        foreach (ToolStripItem item in new ToolStripItem[] { btnSave, btnSaveAs, btnClose, btnPrevious, labelPageCount, btnNext, btnRotate })
             item.Enabled = open;
         btnSave.Enabled = open && document!.Modified;
         btnRotate.Enabled = open && document!.CanModify;
         btnPrevious.Enabled = open && currentPage > 0;
         btnNext.Enabled = open && currentPage < document!.PageCount - 1;
-        textPage.Text = open ? (currentPage + 1).ToString() : string.Empty;
-        labelPageCount.Text = open ? "/ " + document!.PageCount : string.Empty;
+        labelPageCount.Text = open ? $"{currentPage + 1} / {document!.PageCount}" : string.Empty;
     }
 
     // -------------------------------------------------------------------- pages --
@@ -397,18 +395,6 @@ internal sealed partial class MainForm : Form
             return;
         }
         pageView.SetPage(shown, currentPage, image);
-    }
-
-    private async void TextPage_KeyDown(object? sender, KeyEventArgs e)
-    {
-        if (e.KeyCode != Keys.Enter)
-            return;
-        e.SuppressKeyPress = true;
-        if (int.TryParse(textPage.Text, out int page))
-            await GoToPageAsync(page - 1);
-        else
-            UpdateCommands();
-        pageView.Focus();
     }
 
     private async void PageView_KeyDown(object? sender, KeyEventArgs e)

@@ -189,14 +189,15 @@ public sealed class StandIn : IDisposable
                     text.AppendLine($"- {s.Text} [[p.{s.Page}]]");
         }
 
-        // Follow-ups about the document's most frequent longer words not asked about yet.
+        // Follow-ups about the document's most frequent longer words not asked about yet, capitalised ones (names, nouns) first.
         text.Append("%%%");
         string[] templates = english
             ? ["What does the document say about “{0}”?", "Which pages deal with “{0}”?", "What role does “{0}” play?"]
             : ["Was sagt das Dokument über „{0}“?", "Auf welchen Seiten geht es um „{0}“?", "Welche Rolle spielt „{0}“?"];
         var askedBefore = users.Skip(1).SelectMany(Words).Select(w => w.ToLowerInvariant()).ToHashSet();
         var frequent = sentences.SelectMany(s => Words(s.Text)).Where(w => w.Length > 4).GroupBy(w => w.ToLowerInvariant()).Where(g => !askedBefore.Contains(g.Key))
-            .OrderByDescending(g => g.Count()).ThenByDescending(g => g.Key.Length).Take(3).Select(g => g.First()).ToList();
+            .OrderByDescending(g => g.Any(w => char.IsUpper(w[0]))).ThenByDescending(g => g.Count()).ThenByDescending(g => g.Key.Length)
+            .Take(3).Select(g => g.First()).ToList();
         for (int i = 0; i < frequent.Count; i++)
             text.Append('\n').AppendFormat(templates[i], frequent[i]);
         return text.ToString();
