@@ -27,51 +27,60 @@ public class MainFormTests
     [Fact]
     public void StartShowsStartPageAndNextStartComesBackWhereTheFirstClosed()
     {
-        var first = new MainForm(StartOptions.Parse([]));
-        first.Show();
-        Assert.True(Find<StartPage>(first).Visible);
-        first.Bounds = new Rectangle(40, 50, 820, 610);
-        first.Close();
+        TestEnvironment.OnUiThread(() =>
+        {
+            var first = new MainForm(StartOptions.Parse([]));
+            first.Show();
+            Assert.True(Find<StartPage>(first).Visible);
+            first.Bounds = new Rectangle(40, 50, 820, 610);
+            first.Close();
 
-        var second = new MainForm(StartOptions.Parse([]));
-        second.Show();
-        Assert.Equal(new Rectangle(40, 50, 820, 610), second.Bounds);
-        second.Close();
+            var second = new MainForm(StartOptions.Parse([]));
+            second.Show();
+            Assert.Equal(new Rectangle(40, 50, 820, 610), second.Bounds);
+            second.Close();
+        });
     }
 
     [Fact]
     public void FileGivenAtStartIsShownPagedClosedAndListedAsRecent()
     {
-        string pdf = TestEnvironment.BlankPdf(TestEnvironment.Folder(), "three.pdf", 3);
-        var form = new MainForm(StartOptions.Parse([pdf]));
-        form.Show();
-        Pump(() => form.Text.StartsWith("three.pdf"));
-        Assert.False(Find<StartPage>(form).Visible);
-        Assert.Equal("1 / 3", Item(form, "1 / 3").Text);
+        TestEnvironment.OnUiThread(() =>
+        {
+            string pdf = TestEnvironment.BlankPdf(TestEnvironment.Folder(), "three.pdf", 3);
+            var form = new MainForm(StartOptions.Parse([pdf]));
+            form.Show();
+            Pump(() => form.Text.StartsWith("three.pdf"));
+            Assert.False(Find<StartPage>(form).Visible);
+            Assert.Equal("1 / 3", Item(form, "1 / 3").Text);
 
-        Task next = form.GoToPageAsync(1);
-        Pump(() => next.IsCompleted);
-        Assert.Contains(Find<ToolStrip>(form).Items.Cast<ToolStripItem>(), i => i.Text == "2 / 3");
+            Task next = form.GoToPageAsync(1);
+            Pump(() => next.IsCompleted);
+            Assert.Contains(Find<ToolStrip>(form).Items.Cast<ToolStripItem>(), i => i.Text == "2 / 3");
 
-        ((ToolStripButton)Item(form, "Schließen")).PerformClick();
-        Pump(() => Find<StartPage>(form).Visible);
-        Assert.Equal(pdf, MainForm.RecentEntries(AppSettings.Current).First(e => !e.Favorite).Path);
-        form.Close();
+            ((ToolStripButton)Item(form, "Schließen")).PerformClick();
+            Pump(() => Find<StartPage>(form).Visible);
+            Assert.Equal(pdf, MainForm.RecentEntries(AppSettings.Current).First(e => !e.Favorite).Path);
+            form.Close();
+        });
     }
 
     [Fact]
     public void FileThatIsNoPdfGivesItsReasonAndTheWindowStaysAsItWas()
     {
-        string bad = Path.Combine(TestEnvironment.Folder(), "notes.pdf");
-        File.WriteAllText(bad, "just text");
-        var form = new MainForm(StartOptions.Parse([]));
-        form.Show();
-        List<string> message = TestEnvironment.CloseNextDialog(form);
-        Task open = form.OpenFileAsync(bad);
-        Pump(() => open.IsCompleted);
-        Assert.Contains(message, t => t.Contains("notes.pdf"));
-        Assert.True(Find<StartPage>(form).Visible);
-        form.Close();
+        TestEnvironment.OnUiThread(() =>
+        {
+            string bad = Path.Combine(TestEnvironment.Folder(), "notes.pdf");
+            File.WriteAllText(bad, "just text");
+            var form = new MainForm(StartOptions.Parse([]));
+            form.Show();
+            List<string> message = TestEnvironment.CloseNextDialog(form);
+            Task open = form.OpenFileAsync(bad);
+            Pump(() => open.IsCompleted);
+            Assert.Contains(message, t => t.Contains("notes.pdf"));
+            Assert.True(Find<StartPage>(form).Visible);
+            form.Close();
+        });
     }
 
     [Fact]

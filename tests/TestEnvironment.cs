@@ -19,6 +19,43 @@ internal static class TestEnvironment
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
         // As Program does before anything else.
         PdfSharp.PdfSharpLicense.SetAgplLicense();
+        ui = StartUiThread();
+    }
+
+    private static Control ui = null!;
+
+    /// <summary>
+    /// One thread for the windows of all tests. Mono posts every awaited continuation of the UI to the
+    /// thread that made the first control, so that thread is made here, first, and keeps pumping.
+    /// </summary>
+    private static Control StartUiThread()
+    {
+        Control? control = null;
+        using var ready = new ManualResetEventSlim();
+        var thread = new Thread(() =>
+        {
+            control = new Control();
+            control.CreateControl();
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true, Name = "UI" };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        ready.Wait();
+        return control!;
+    }
+
+    /// <summary>Runs a test's window work on the UI thread.</summary>
+    public static void OnUiThread(Action body)
+    {
+        Exception? error = null;
+        ui.Invoke(new Action(() =>
+        {
+            try { body(); }
+            catch (Exception ex) { error = ex; }
+        }));
+        if (error != null)
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
     }
 
     /// <summary>A new empty folder for one test.</summary>

@@ -155,15 +155,18 @@ public class UiTests
     [Fact]
     public void TaskDialogReturnsTheClickedButtonOrCancel()
     {
-        var go = new TaskDialogButton("Weiter");
-        var page = new TaskDialogPage { Caption = "UiTests dialog", Heading = "Überschrift", Text = "Text", Icon = TaskDialogIcon.Warning, AllowCancel = true, Buttons = { go, TaskDialogButton.Cancel }, DefaultButton = go };
-        Assert.Same(go, Show(page, form => form.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<Button>().Single(b => b.Text == "Weiter").PerformClick()));
-        // Escape, as a key press comes through the message loop to the focused button.
-        Assert.Same(TaskDialogButton.Cancel, Show(page, form =>
+        TestEnvironment.OnUiThread(() =>
         {
-            var escape = Message.Create(form.ActiveControl!.Handle, 0x0100, (nint)Keys.Escape, IntPtr.Zero);
-            form.ActiveControl.PreProcessMessage(ref escape);
-        }));
+            var go = new TaskDialogButton("Weiter");
+            var page = new TaskDialogPage { Caption = "UiTests dialog", Heading = "Überschrift", Text = "Text", Icon = TaskDialogIcon.Warning, AllowCancel = true, Buttons = { go, TaskDialogButton.Cancel }, DefaultButton = go };
+            Assert.Same(go, Show(page, form => form.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<Button>().Single(b => b.Text == "Weiter").PerformClick()));
+            // Escape, as a key press comes through the message loop to the focused button.
+            Assert.Same(TaskDialogButton.Cancel, Show(page, form =>
+            {
+                var escape = Message.Create(form.ActiveControl!.Handle, 0x0100, (nint)Keys.Escape, IntPtr.Zero);
+                form.ActiveControl.PreProcessMessage(ref escape);
+            }));
+        });
     }
 
     [Fact]

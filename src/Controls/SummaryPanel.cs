@@ -619,7 +619,8 @@ public partial class SummaryPanel : UserControl
     {
         box.Clear();
         List<int> starts = [];
-        using Fonts fonts = new(box.Font);
+        // Not disposed: Mono's RichTextBox keeps the fonts it is given and draws with them later.
+        Fonts fonts = new(box.Font);
         MarkdownWriter writer = new(box, fonts, colors, export ? null : links, LogicalToDeviceUnits(14), LogicalToDeviceUnits(4));
 
         foreach (SummaryTurnView turn in turns)
@@ -691,7 +692,7 @@ public partial class SummaryPanel : UserControl
             richText.SelectedText = string.Empty;
             richText.ReadOnly = true;
             links.RemoveAll(l => l.Start >= tailStart);
-            using Fonts fonts = new(richText.Font);
+            Fonts fonts = new(richText.Font);
             MarkdownWriter writer = new(richText, fonts, palette, links, LogicalToDeviceUnits(14), LogicalToDeviceUnits(4), started: tailStart > 0);
             WriteTail(writer, fonts, palette, richText);
             if (scrollToPendingStart)

@@ -41,6 +41,7 @@ internal sealed class GeminiKeyForm : Form
         layout.Controls.AddRange([intro, Link(Lng.T("API-Schlüssel in Google AI Studio erstellen"), GeminiClient.KeyUrl),
             textKey, labelStatus, Link(Lng.T("Nutzungsbedingungen der Gemini API"), GeminiClient.TermsUrl), buttons]);
         Controls.Add(layout);
+        ActiveControl = textKey;
         AcceptButton = buttonOK;
         CancelButton = buttonCancel;
         buttonOK.Click += async (_, _) => await CheckAsync();
