@@ -521,8 +521,9 @@ public partial class SummaryPanel : UserControl
         }
     }
 
-    /// <summary>The symbol in front of a page link.</summary>
-    private const string PageSymbol = "🗎";
+    /// <summary>The symbol in front of a page link. One UTF-16 unit (U+1F5CE took two, which Mono's
+    /// RichTextBox counts as one, so every link after it was hit one character off).</summary>
+    private const string PageSymbol = "\u25A4";
 
     /// <summary>One page citation in its variants: <c>[[p.46]]</c>, <c>[p. 46]</c> or a range.</summary>
     private const string Citation = @"\[\[?\s*p\.?\s*\d{1,5}(?:\s*[-–]\s*p?\.?\s*\d{1,5})?\s*\]\]?";

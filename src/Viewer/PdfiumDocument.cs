@@ -255,7 +255,10 @@ internal sealed partial class PdfiumDocument : IDisposable
         {
             nint obj = FPDFPageObj_NewImageObj(document);
             FPDFImageObj_SetBitmap(null, 0, obj, bitmap);
-            FPDFImageObj_SetMatrix(obj, boundsPt.Width, 0, 0, boundsPt.Height, boundsPt.X, boundsPt.Y);
+            // Turned against the page's rotation about the centre, so the image stands upright as the page is shown.
+            double angle = FPDFPage_GetRotation(handle) * Math.PI / 2, cos = Math.Cos(angle), sin = Math.Sin(angle);
+            double w = boundsPt.Width, h = boundsPt.Height, cx = boundsPt.X + w / 2, cy = boundsPt.Y + h / 2;
+            FPDFImageObj_SetMatrix(obj, w * cos, w * sin, -h * sin, h * cos, cx - (w * cos - h * sin) / 2, cy - (w * sin + h * cos) / 2);
             FPDFPage_InsertObject(handle, obj);
             FPDFPage_GenerateContent(handle);
         }
