@@ -16,10 +16,9 @@ internal sealed class GeminiKeyForm : Form
     private readonly Label labelStatus = new() { AutoSize = true, MaximumSize = new Size(400, 0), Margin = new Padding(3, 6, 3, 6) };
     private readonly Button buttonOK = new() { Text = Lng.T("OK"), MinimumSize = new Size(80, 26), AutoSize = true };
     private readonly Button buttonCancel = new() { Text = Lng.T("Abbrechen"), DialogResult = DialogResult.Cancel, MinimumSize = new Size(80, 26), AutoSize = true };
-    private readonly Color errorColor;
     private CancellationTokenSource? checking;
 
-    public GeminiKeyForm(AppSettings settings, bool dark)
+    public GeminiKeyForm(AppSettings settings)
     {
         this.settings = settings;
         Text = Lng.T("Google-Gemini-API-Schlüssel");
@@ -45,23 +44,6 @@ internal sealed class GeminiKeyForm : Form
         AcceptButton = buttonOK;
         CancelButton = buttonCancel;
         buttonOK.Click += async (_, _) => await CheckAsync();
-
-        errorColor = dark ? Color.FromArgb(255, 128, 128) : Color.Firebrick;
-        if (dark)
-        {
-            BackColor = Color.FromArgb(44, 44, 44);
-            ForeColor = ViewerStripRenderer.Foreground;
-            textKey.BackColor = ViewerStripRenderer.FieldBackground;
-            textKey.ForeColor = ViewerStripRenderer.Foreground;
-            textKey.BorderStyle = BorderStyle.FixedSingle;
-            foreach (Button button in new[] { buttonOK, buttonCancel })
-            {
-                button.FlatStyle = FlatStyle.Flat;
-                button.BackColor = ViewerStripRenderer.Background;
-            }
-            foreach (LinkLabel link in layout.Controls.OfType<LinkLabel>())
-                link.LinkColor = link.ActiveLinkColor = link.VisitedLinkColor = Color.FromArgb(138, 180, 248);
-        }
     }
 
     /// <summary>The key that was checked and saved.</summary>
@@ -101,7 +83,7 @@ internal sealed class GeminiKeyForm : Form
         }
         catch (Exception ex) when (ex is GeminiException or IOException or UnauthorizedAccessException)
         {
-            labelStatus.ForeColor = errorColor;
+            labelStatus.ForeColor = Color.Firebrick;
             labelStatus.Text = ex.Message;
             textKey.Enabled = buttonOK.Enabled = true;
             textKey.Focus();

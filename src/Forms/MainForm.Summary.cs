@@ -18,10 +18,6 @@ internal sealed partial class MainForm
     partial void InitSummary()
     {
         sidebar.TabPages.Add(Tab("Zusammenfassung", summaryPanel));
-        summaryPanel.ApplyTheme(dark, dark ? Color.FromArgb(32, 32, 32) : SystemColors.Window,
-            dark ? ViewerStripRenderer.Foreground : SystemColors.WindowText, dark ? Color.FromArgb(160, 160, 160) : SystemColors.GrayText,
-            dark ? Color.FromArgb(220, 220, 220) : Color.FromArgb(64, 64, 64), dark ? Color.FromArgb(138, 180, 248) : Color.FromArgb(0, 102, 204),
-            dark ? Color.FromArgb(255, 128, 128) : Color.Firebrick, new ViewerStripRenderer(dark), new ViewerStripRenderer(dark));
         summaryPanel.RunRequested += async (_, _) => await AskGeminiAsync(null);
         summaryPanel.QuestionAsked += async (_, question) => await AskGeminiAsync(question);
         summaryPanel.CancelRequested += (_, _) => summaryCancel?.Cancel();
@@ -40,7 +36,7 @@ internal sealed partial class MainForm
         string key = GeminiKeyStore.Load();
         if (key.Length == 0)
         {
-            using var form = new GeminiKeyForm(settings, dark);
+            using var form = new GeminiKeyForm(settings);
             if (form.ShowDialog(this) != DialogResult.OK)
                 return;
             key = form.Key;

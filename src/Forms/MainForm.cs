@@ -28,7 +28,7 @@ internal sealed partial class MainForm : Form
     private int currentPage;
     private int renderVersion;
     private bool closeConfirmed;
-    private bool dark;
+    private const bool dark = false;
 
     private readonly ToolStrip toolStrip = new() { GripStyle = ToolStripGripStyle.Hidden };
     private readonly ToolStripButton btnOpen = new("Öffnen…");
@@ -107,26 +107,20 @@ internal sealed partial class MainForm : Form
         return page;
     }
 
-    /// <summary>Colours the start page and the panels for the light or the dark theme.</summary>
+    /// <summary>Colours the start page and the panels (the light theme: nothing switches to the dark one).</summary>
     private void ApplyTheme()
     {
-        Color back = dark ? Color.FromArgb(32, 32, 32) : SystemColors.Window;
-        Color fore = dark ? ViewerStripRenderer.Foreground : SystemColors.WindowText;
-        Color secondary = dark ? Color.FromArgb(160, 160, 160) : SystemColors.GrayText;
-        Color header = dark ? Color.FromArgb(44, 44, 44) : Color.FromArgb(240, 240, 240);
-        Color selection = dark ? Color.FromArgb(32, 72, 112) : Color.FromArgb(204, 228, 247);
-        Color hover = dark ? Color.FromArgb(56, 56, 56) : Color.FromArgb(229, 243, 255);
-        Color icon = dark ? Color.FromArgb(220, 220, 220) : Color.FromArgb(64, 64, 64);
-        Color accent = dark ? Color.FromArgb(138, 180, 248) : Color.FromArgb(0, 120, 212);
-        Color link = dark ? Color.FromArgb(138, 180, 248) : Color.FromArgb(0, 102, 204);
+        Color back = SystemColors.Window, fore = SystemColors.WindowText, secondary = SystemColors.GrayText;
+        Color selection = Color.FromArgb(204, 228, 247), hover = Color.FromArgb(229, 243, 255), icon = Color.FromArgb(64, 64, 64);
+        Color accent = Color.FromArgb(0, 120, 212), link = Color.FromArgb(0, 102, 204);
         var renderer = new ViewerStripRenderer(dark);
         toolStrip.Renderer = renderer;
-        startPage.ApplyTheme(dark, back, fore, secondary, selection, hover,
-            dark ? ViewerStripRenderer.FieldBackground : SystemColors.Window, fore, link, accent, renderer, icon);
+        startPage.ApplyTheme(dark, back, fore, secondary, selection, hover, back, fore, link, accent, renderer, icon);
         startPage.UpdateMenuIcons();
-        annotationPanel.ApplyTheme(dark, back, fore, secondary, header, selection, hover, icon, accent, renderer);
+        annotationPanel.ApplyTheme(dark, back, fore, secondary, Color.FromArgb(240, 240, 240), selection, hover, icon, accent, renderer);
         attachmentPanel.ApplyTheme(back, fore, secondary, selection, hover, icon, renderer);
-        pageView.BackColor = dark ? Color.FromArgb(24, 24, 24) : Color.FromArgb(200, 200, 200);
+        summaryPanel.ApplyTheme(dark, back, fore, secondary, icon, link, Color.Firebrick, renderer, renderer);
+        pageView.BackColor = Color.FromArgb(200, 200, 200);
     }
 
     // ------------------------------------------------------------------ window --
