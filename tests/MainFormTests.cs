@@ -1,7 +1,10 @@
+using System.Reflection;
 using PDFLight.Classes;
 using PDFLight.Controls;
 using PDFLight.Forms;
+using PDFLight.Viewer;
 using Xunit;
+using static PDFLight.Viewer.Pdfium;
 
 namespace PDFLight.Tests;
 
@@ -19,10 +22,32 @@ public class MainFormTests
     }
 
     private static T Find<T>(Control root) where T : Control
-        => root.Controls.OfType<T>().FirstOrDefault() ?? root.Controls.Cast<Control>().Select(c => Find<T>(c)).First(c => c != null);
+        => root.Controls.OfType<T>().FirstOrDefault() ?? root.Controls.Cast<Control>().Select(c => Find<T>(c)).FirstOrDefault(c => c != null)!;
 
     private static ToolStripItem Item(MainForm form, string text)
         => Find<ToolStrip>(form).Items.Cast<ToolStripItem>().First(i => i.Text == text);
+
+    /// <summary>Calls a control's protected handler (OnKeyDown, OnMouseDown) as its window messages do.</summary>
+    private static void Raise(Control control, string handler, EventArgs e)
+        => typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(control, [e]);
+
+    /// <summary>Page 1: a sticky note; page 2: Ben's free text, with no appearance stream in the file.</summary>
+    private static string NotesPdf()
+    {
+        string path = Path.Combine(TestEnvironment.Folder(), "notes.pdf");
+        TestPdf.Make(path, ["Eins", "Zwei"], (_, pages) =>
+        {
+            nint note = TestPdf.FPDFPage_CreateAnnot(pages[0], AnnotationAccess.Text);
+            TestPdf.FPDFAnnot_SetRect(note, [100, 620, 120, 600]);
+            nint free = TestPdf.FPDFPage_CreateAnnot(pages[1], AnnotationAccess.FreeText);
+            TestPdf.FPDFAnnot_SetRect(free, [100, 500, 300, 450]);
+            FPDFAnnot_SetStringValue(free, "Contents", "Free text by Ben");
+            FPDFAnnot_SetStringValue(free, "DA", "/Helv 12 Tf 0 0 1 rg");
+            FPDFPage_CloseAnnot(note);
+            FPDFPage_CloseAnnot(free);
+        });
+        return path;
+    }
 
     [Fact]
     public void StartShowsStartPageAndNextStartComesBackWhereTheFirstClosed()
@@ -80,6 +105,94 @@ public class MainFormTests
             Assert.Contains(message, t => t.Contains("notes.pdf"));
             Assert.True(Find<StartPage>(form).Visible);
             form.Close();
+        });
+    }
+
+    [Fact]
+    public async Task EditedFreeTextIsDrawnAnewAndSavedWithItsNewText()
+    {
+        string pdf = NotesPdf();
+        TestEnvironment.OnUiThread(() =>
+        {
+            var form = new MainForm(StartOptions.Parse([pdf]));
+            form.Show();
+            var panel = Find<AnnotationPanel>(form);
+            Pump(() => panel.TotalCount == 2);
+            Task page = form.GoToPageAsync(1);
+            Pump(() => page.IsCompleted);
+            panel.SelectAnnotation(1, 0);
+            TestEnvironment.CloseNextDialog(form, "OK", "Edited by Ben");
+            Find<AnnotationListView>(panel).ContextMenuStrip!.Items.Cast<ToolStripItem>().First(i => i.Text == "Bearbeiten…").PerformClick();
+            Pump(() => form.Text.StartsWith("*"));
+            Item(form, "Speichern").PerformClick();
+            Pump(() => form.Text.StartsWith("notes.pdf"));
+            form.Close();
+        });
+        using PdfiumDocument saved = await PdfiumDocument.OpenAsync(pdf);
+        string appearance = await PdfiumDocument.RunAsync(() =>
+        {
+            nint annot = FPDFPage_GetAnnot(saved.Page(1), 0);
+            try { return Text((buffer, length) => TestPdf.FPDFAnnot_GetAP(annot, 0, buffer, length)); }
+            finally { FPDFPage_CloseAnnot(annot); }
+        });
+        Assert.Contains("(Edited by Ben) Tj", appearance);
+    }
+
+    [Fact]
+    public void ClickOnAnAnnotationSelectsItsEntry()
+    {
+        TestEnvironment.OnUiThread(() =>
+        {
+            var form = new MainForm(StartOptions.Parse([NotesPdf()]));
+            form.Show();
+            var panel = Find<AnnotationPanel>(form);
+            Pump(() => panel.TotalCount == 2);
+            var (view, list, sidebar) = (Find<PageView>(form), Find<AnnotationListView>(panel), Find<TabControl>(form));
+            sidebar.SelectedIndex = 1;
+            Rectangle note = view.ToControl(new RectangleF(100, 600, 20, 20));
+            Raise(view, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, note.X + note.Width / 2, note.Y + note.Height / 2, 0));
+            Pump(() => list.SelectedEntry != null);
+            Assert.Equal((0, AnnotationAccess.Text), (list.SelectedEntry!.Page, list.SelectedEntry.Subtype));
+            Assert.Equal(0, sidebar.SelectedIndex);
+            form.Close();
+        });
+    }
+
+    [Fact]
+    public void ClosingTheFirstWindowAsksForTheChangesOfTheWindowsOpenedFromItsStartPage()
+    {
+        TestEnvironment.OnUiThread(() =>
+        {
+            string folder = TestEnvironment.Folder();
+            string one = TestEnvironment.BlankPdf(folder, "one.pdf", 1), three = TestEnvironment.BlankPdf(folder, "three.pdf", 3);
+            MainForm.AddRecent(AppSettings.Current, one);
+            MainForm.AddRecent(AppSettings.Current, three);
+            var first = new MainForm(StartOptions.Parse([]));
+            first.Show();
+            // The newest two entries ticked with the keyboard, then "Öffnen".
+            var list = Find<RecentFilesView>(first);
+            foreach (Keys key in new[] { Keys.Home, Keys.Space, Keys.Down, Keys.Space })
+                Raise(list, "OnKeyDown", new KeyEventArgs(key));
+            Find<ToolStrip>(Find<StartPage>(first)).Items.Cast<ToolStripItem>().First(i => i.Text == "Öffnen").PerformClick();
+            List<MainForm> opened = Application.OpenForms.OfType<MainForm>().Where(f => f != first).ToList();
+            Pump(() => opened.Count == 2 && opened.All(f => f.Text.Contains(".pdf")));
+            MainForm changed = opened.Single(f => f.Text.StartsWith("three.pdf"));
+            TestEnvironment.CloseNextDialog(changed, "OK");
+            Item(changed, "Drehen…").PerformClick();
+            Pump(() => changed.Text.StartsWith("*three.pdf"));
+
+            List<string> asked = TestEnvironment.CloseNextDialog(first, "Abbrechen");
+            first.Close();
+            Pump(() => asked.Count > 0);
+            Assert.Contains(asked, t => t.Contains("three.pdf"));
+            Assert.True(first.Visible && changed.Visible);
+
+            TestEnvironment.CloseNextDialog(first, "Speichern");
+            first.Close();
+            Pump(() => first.IsDisposed && changed.IsDisposed);
+            Assert.Empty(Application.OpenForms.OfType<MainForm>());
+            using var saved = PdfSharp.Pdf.IO.PdfReader.Open(three, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import);
+            Assert.Equal(90, saved.Pages[0].Rotate);
         });
     }
 

@@ -1,4 +1,3 @@
-using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using PDFLight.Viewer;
 using Xunit;
@@ -22,10 +21,8 @@ internal static class TestPdf
     [DllImport(Lib)] public static extern bool FPDFAnnot_AppendAttachmentPoints(nint annot, float[] quad);
     [DllImport(Lib)] public static extern nint FPDFDoc_AddAttachment(nint document, [MarshalAs(UnmanagedType.LPWStr)] string name);
     [DllImport(Lib)] public static extern bool FPDFAttachment_SetFile(nint attachment, nint document, byte[] contents, nuint length);
+    [DllImport(Lib)] public static extern uint FPDFAnnot_GetAP(nint annot, int appearanceMode, byte[]? buffer, nuint length);
     [DllImport(Lib)] public static extern bool FPDFAttachment_SetStringValue(nint attachment, string key, [MarshalAs(UnmanagedType.LPWStr)] string value);
-    [DllImport(Lib)] public static extern int FPDFPage_CountObjects(nint page);
-    [DllImport(Lib)] public static extern nint FPDFPage_GetObject(nint page, int index);
-    [DllImport(Lib)] public static extern int FPDFPageObj_GetType(nint pageObject);
 
     /// <summary>A new PDF at <paramref name="path"/> with a page of text per string, then <paramref name="fill"/>(document, pages).</summary>
     public static void Make(string path, string[] texts, Action<nint, nint[]>? fill = null) => PdfiumDocument.RunAsync(() =>
@@ -132,31 +129,6 @@ public class PdfiumTests
         Assert.Equal(new AttachmentEntry(0, "daten.txt", 5, new DateTimeOffset(2024, 1, 31, 12, 0, 0, TimeSpan.FromHours(1)).LocalDateTime), entries[0]);
         Assert.Equal(new AttachmentEntry(1, "leer.bat", -1, null), entries[1]);
         Assert.Equal(data, await opened.AttachmentDataAsync(0));
-    }
-
-    [Fact]
-    public async Task InsertedImageIsSavedWithTransparency()
-    {
-        string path = ThreePages();
-        using (PdfiumDocument document = await PdfiumDocument.OpenAsync(path))
-        {
-            using var image = new Bitmap(40, 20, PixelFormat.Format32bppArgb);
-            using (var g = Graphics.FromImage(image))
-                g.FillEllipse(Brushes.Black, 10, 5, 20, 10);
-            await document.InsertImageAsync(0, new RectangleF(300, 100, 200, 100), image);
-            await document.SaveAsync(path);
-        }
-        Assert.Contains("/SMask", File.ReadAllText(path, System.Text.Encoding.ASCII));
-        using PdfiumDocument reopened = await PdfiumDocument.OpenAsync(path);
-        int[] types = await PdfiumDocument.RunAsync(() =>
-        {
-            nint page = reopened.Page(0);
-            return Enumerable.Range(0, TestPdf.FPDFPage_CountObjects(page)).Select(i => TestPdf.FPDFPageObj_GetType(TestPdf.FPDFPage_GetObject(page, i))).ToArray();
-        });
-        Assert.Contains(3, types); // FPDF_PAGEOBJ_IMAGE
-        using Bitmap shown = await reopened.RenderPageAsync(0, 612, 792);
-        Assert.Equal(Color.White.ToArgb(), shown.GetPixel(305, 792 - 105).ToArgb()); // the image's transparent corner
-        Assert.True(shown.GetPixel(400, 792 - 150).R < 64); // its black middle
     }
 
     [Fact]

@@ -120,5 +120,9 @@ public class SignatureTests
             .Select(o => o is CReal r ? r.Value : ((CInteger)o).Value).ToArray();
         Assert.Equal(new double[] { 120, 0, 0, 48, 240, 176 }, matrix,
             (a, b) => Math.Abs(a - b) < 0.2);
+        // Transparent beside the ink: the page stays white at the image's top left corner (240, 224).
+        using PdfiumDocument reopened = PdfiumDocument.OpenAsync(target).GetAwaiter().GetResult();
+        using Bitmap shown = reopened.RenderPageAsync(0, 595, 842).GetAwaiter().GetResult();
+        Assert.Equal(Color.White.ToArgb(), shown.GetPixel(243, 842 - 221).ToArgb());
     }
 }

@@ -77,8 +77,11 @@ internal static class TestEnvironment
         return path;
     }
 
-    /// <summary>Closes the next modal dialog that opens (a message) and hands back its texts.</summary>
-    public static List<string> CloseNextDialog(Form owner)
+    /// <summary>
+    /// Closes the next modal dialog that opens and hands back its texts; with <paramref name="click"/>, by that button,
+    /// after its text box gets <paramref name="text"/>.
+    /// </summary>
+    public static List<string> CloseNextDialog(Form owner, string? click = null, string? text = null)
     {
         var texts = new List<string>();
         var timer = new System.Windows.Forms.Timer { Interval = 50 };
@@ -88,13 +91,19 @@ internal static class TestEnvironment
             if (dialog == null)
                 return;
             timer.Dispose();
-            texts.AddRange(AllTexts(dialog));
-            dialog.Close();
+            List<Control> controls = AllControls(dialog).ToList();
+            texts.AddRange(controls.Select(c => c.Text));
+            if (text != null)
+                controls.OfType<TextBox>().First().Text = text;
+            if (click == null)
+                dialog.Close();
+            else
+                controls.OfType<Button>().First(b => b.Text == click).PerformClick();
         };
         timer.Start();
         return texts;
     }
 
-    private static IEnumerable<string> AllTexts(Control control)
-        => new[] { control.Text }.Concat(control.Controls.Cast<Control>().SelectMany(AllTexts));
+    private static IEnumerable<Control> AllControls(Control control)
+        => new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls));
 }

@@ -84,7 +84,10 @@ internal static class AnnotationAccess
         return null;
     }
 
-    /// <summary>Writes the annotation's text (/Contents) and its modification date (/M).</summary>
+    /// <summary>
+    /// Writes the annotation's text (/Contents) and its modification date (/M). A free text loses its appearance
+    /// (all modes), which PDFium makes anew from /Contents when the page is drawn next.
+    /// </summary>
     public static Task SetContentsAsync(PdfiumDocument document, AnnotationEntry entry, string text) => PdfiumDocument.RunAsync(() =>
     {
         nint annot = FPDFPage_GetAnnot(document.Page(entry.Page), entry.Number);
@@ -92,6 +95,8 @@ internal static class AnnotationAccess
             throw new InvalidOperationException(Lng.T("Die Anmerkung wurde nicht gefunden."));
         FPDFAnnot_SetStringValue(annot, "Contents", text);
         FPDFAnnot_SetStringValue(annot, "M", PdfiumDocument.FormatDate(DateTimeOffset.Now));
+        if (entry.Subtype == FreeText)
+            FPDFAnnot_SetAP(annot, 0, null);
         FPDFPage_CloseAnnot(annot);
         document.MarkModified();
     });

@@ -70,9 +70,9 @@ internal sealed class GeminiKeyForm : Form
         using var cancel = checking = new CancellationTokenSource();
         try
         {
-            List<string> models = await GeminiClient.CheckKeyAsync(key, cancel.Token);
+            string? model = await GeminiClient.PreferredModelAsync(key, cancel.Token);
             GeminiKeyStore.Save(key);
-            settings.AiModel = GeminiClient.ChoosePreferred(models) ?? GeminiClient.DefaultModel;
+            settings.AiModel = model ?? GeminiClient.DefaultModel;
             settings.Save();
             Key = key;
             DialogResult = DialogResult.OK;

@@ -20,7 +20,7 @@ internal sealed partial class MainForm
         };
         pageView.PageClick += async (_, e) =>
         {
-            if (!e.Handled && e.Button == MouseButtons.Left && document is { CanModify: true } shown && formRunner is not null)
+            if (!e.Handled && e.Button == MouseButtons.Left && document is { } shown)
                 await EditFieldAsync(shown, e);
         };
         KeyDown += async (_, e) =>
@@ -53,11 +53,16 @@ internal sealed partial class MainForm
             await RefreshPageAsync();
     }
 
+    //The field that a click on the page edits, if any.
+    private async Task<FormWidget?> FieldAtAsync(PdfiumDocument shown, PageClickEventArgs e)
+        => shown.CanModify && formRunner is not null
+            ? (await shown.FormWidgetsAsync(e.Page)).LastOrDefault(w => w.BoundsPt.Contains(e.PagePoint) && !w.ReadOnly && w.Type is >= 2 and <= 6)
+            : null;
+
     //A click on a text field edits it in place; a check box or radio button toggles; a choice field offers its options.
     private async Task EditFieldAsync(PdfiumDocument shown, PageClickEventArgs e)
     {
-        var widget = (await shown.FormWidgetsAsync(e.Page))
-            .LastOrDefault(w => w.BoundsPt.Contains(e.PagePoint) && !w.ReadOnly && w.Type is >= 2 and <= 6);
+        var widget = await FieldAtAsync(shown, e);
         if (widget is null || shown != document || e.Page != currentPage)
             return;
         switch (widget.Type)

@@ -28,6 +28,10 @@ internal sealed partial class MainForm : Form
     private int currentPage;
     private int renderVersion;
     private bool closeConfirmed;
+    /// <summary>Opened from a start page's checked entries: the first window, whose message loop runs the program, closes it first.</summary>
+    private bool fromStartPage;
+    /// <summary>The annotations of the open document, as listed.</summary>
+    private List<AnnotationEntry> annotations = [];
     private const bool dark = false;
 
     private readonly ToolStrip toolStrip = new() { GripStyle = ToolStripGripStyle.Hidden };
@@ -155,16 +159,21 @@ internal sealed partial class MainForm : Form
         base.OnFormClosing(e);
         if (e.Cancel)
             return;
-        if (document is { Modified: true } && !closeConfirmed)
+        List<MainForm> others = fromStartPage ? [] : Application.OpenForms.OfType<MainForm>().Where(f => f.fromStartPage).ToList();
+        if ((document is { Modified: true } || others.Count > 0) && !closeConfirmed)
         {
-            // Asking may save, which takes the PDFium thread: the close comes again once answered.
+            // Asking may save, which takes the PDFium thread: the close comes again once answered,
+            // after the windows opened from the start page, each asking for its own changes.
             e.Cancel = true;
             BeginInvoke(new Action(async () =>
             {
-                if (!await ConfirmCloseAsync())
-                    return;
-                closeConfirmed = true;
-                Close();
+                foreach (MainForm window in others.Append(this))
+                {
+                    if (!await window.ConfirmCloseAsync())
+                        return;
+                    window.closeConfirmed = true;
+                    window.Close();
+                }
             }));
             return;
         }
@@ -393,6 +402,14 @@ internal sealed partial class MainForm : Form
 
     private async void PageView_KeyDown(object? sender, KeyEventArgs e)
     {
+        if (e.KeyCode is Keys.Up or Keys.Down)
+        {
+            e.Handled = true;
+            Point scroll = pageView.AutoScrollPosition;
+            pageView.AutoScrollPosition = new Point(-scroll.X, -scroll.Y + (e.KeyCode == Keys.Down ? 40 : -40));
+            pageView.Invalidate();
+            return;
+        }
         int? target = e.KeyCode switch
         {
             Keys.PageDown or Keys.Right => currentPage + 1,
@@ -425,6 +442,16 @@ internal sealed partial class MainForm : Form
     private void JoinAnnotations()
     {
         annotationPanel.EntryActivated += async (_, entry) => await GoToPageAsync(entry.Page);
+        // A click on an annotation of the page, where no signature is placed and no form field takes it, selects its entry.
+        pageView.PageClick += async (_, e) =>
+        {
+            if (e.Button != MouseButtons.Left || placing != null || document is not { } shown
+                || annotations.LastOrDefault(a => a.Page == e.Page && a.Bounds.Contains(e.PagePoint)) is not { } hit
+                || await FieldAtAsync(shown, e) != null || shown != document)
+                return;
+            if (annotationPanel.SelectAnnotation(hit.Page, hit.Number) != null)
+                sidebar.SelectedTab = (TabPage)annotationPanel.Parent;
+        };
         annotationPanel.EditRequested += async (_, entry) =>
         {
             if (document == null || InputForm.Ask(this, Lng.T("Anmerkung bearbeiten"), Lng.T("Text:"), entry.Contents, multiline: true) is not { } text)
@@ -461,7 +488,7 @@ internal sealed partial class MainForm : Form
             return;
         List<AnnotationEntry> entries = await AnnotationAccess.ReadAsync(shown);
         if (shown == document)
-            annotationPanel.SetEntries(entries, false, keepPosition);
+            annotationPanel.SetEntries(annotations = entries, false, keepPosition);
     }
 
     private bool Confirm(string heading, string text)
@@ -553,7 +580,7 @@ internal sealed partial class MainForm : Form
         startPage.OpenCheckedRequested += (_, entries) =>
         {
             foreach (string path in StartPage.ExistingPaths(entries))
-                new MainForm(new StartOptions(path)).Show();
+                new MainForm(new StartOptions(path)) { fromStartPage = true }.Show();
             startPage.ClearChecked();
         };
         startPage.MergeRequested += async (_, entries) => await MergeAsync(StartPage.ExistingPaths(entries));

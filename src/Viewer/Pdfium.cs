@@ -78,6 +78,7 @@ internal static partial class Pdfium
     [DllImport(Lib)] public static extern bool FPDFAnnot_HasKey(nint annot, string key);
     [DllImport(Lib)] public static extern uint FPDFAnnot_GetStringValue(nint annot, string key, byte[]? buffer, nuint length);
     [DllImport(Lib)] public static extern bool FPDFAnnot_SetStringValue(nint annot, string key, [MarshalAs(UnmanagedType.LPWStr)] string value);
+    [DllImport(Lib)] public static extern bool FPDFAnnot_SetAP(nint annot, int appearanceMode, [MarshalAs(UnmanagedType.LPWStr)] string? value);
     [DllImport(Lib)] public static extern bool FPDFAnnot_GetColor(nint annot, int type, out uint r, out uint g, out uint b, out uint a);
     [DllImport(Lib)] public static extern int FPDFAnnot_GetObjectCount(nint annot);
     [DllImport(Lib)] public static extern nint FPDFAnnot_GetObject(nint annot, int index);
