@@ -716,6 +716,7 @@ public partial class SummaryPanel : UserControl
     /// <summary>Rebuilds the display after content or theme changes.</summary>
     private void Render()
     {
+        ScrollPoint viewed = GetScrollPosition();
         SetRedraw(false);
         try
         {
@@ -740,6 +741,7 @@ public partial class SummaryPanel : UserControl
             else
             {
                 richText.Select(0, 0);
+                SetScrollPosition(viewed);
             }
         }
         finally

@@ -249,6 +249,7 @@ namespace PDFLight.Viewer
             {
                 thumbnails[stale]?.Dispose();
                 thumbnails.Remove(stale);
+                thumbnailQueued.Remove(stale);
             }
             selected = old == null ? null : entries.FirstOrDefault(e => e.Key == old);
             var before = checkedKeys.Count;
