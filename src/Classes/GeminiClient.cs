@@ -67,11 +67,11 @@ internal static partial class GeminiClient
     public static async Task<List<string>> CheckKeyAsync(string key, CancellationToken cancel = default)
     {
         var models = new List<string>();
-        string? page = null;
+        string? pageToken = null;
         for (int p = 0; p < 5; p++)
         {
             var url = BaseUrl + "models?pageSize=1000"
-                              + (page != null ? "&pageToken=" + Uri.EscapeDataString(page) : string.Empty);
+                              + (pageToken != null ? "&pageToken=" + Uri.EscapeDataString(pageToken) : string.Empty);
             using var request = new HttpRequestMessage(HttpMethod.Get, url);
             AddKey(request, key);
             using var doc = await SendAsync(request, cancel);
@@ -93,8 +93,8 @@ internal static partial class GeminiClient
                         models.Add(name);
                 }
             }
-            page = root.TryGetProperty("nextPageToken", out var t) ? t.GetString() : null;
-            if (string.IsNullOrEmpty(page))
+            pageToken = root.TryGetProperty("nextPageToken", out var t) ? t.GetString() : null;
+            if (string.IsNullOrEmpty(pageToken))
                 break;
         }
         // "-latest" aliases come first, then the other names, newest first.
@@ -131,7 +131,7 @@ internal static partial class GeminiClient
         if (!name.StartsWith("gemini", StringComparison.OrdinalIgnoreCase))
             return false;
         // Variants that do not take a text prompt and answer with text
-        return !sourceArray.Any(part => name.Contains(part, StringComparison.OrdinalIgnoreCase));
+        return !NonTextModelMarkers.Any(part => name.Contains(part, StringComparison.OrdinalIgnoreCase));
     }
 
     /// <summary>
@@ -139,7 +139,7 @@ internal static partial class GeminiClient
     /// an answer instead of a cleaned-up text, no prompt in at all. Names
     /// containing one are left out of the list and never used as a fallback.
     /// </summary>
-    internal static readonly string[] sourceArray =
+    internal static readonly string[] NonTextModelMarkers =
     {
         "tts", "image", "live", "embedding", "audio", "transcribe",
         "omni", "banana", "robotics", "computer-use", "aqa"
@@ -476,8 +476,7 @@ internal static partial class GeminiClient
                     && violations[0].ValueKind == JsonValueKind.Object)
                 {
                     var v = violations[0];
-                    var (qt, qm, qv) = (GetStringProperty(v, "quotaId"), GetStringProperty(v, "quotaMetric"), GetStringProperty(v, "quotaValue"));
-                    (quotaMetric, quotaId, quotaValue) = (qm, qt, qv);
+                    (quotaId, quotaMetric, quotaValue) = (GetStringProperty(v, "quotaId"), GetStringProperty(v, "quotaMetric"), GetStringProperty(v, "quotaValue"));
                     if (v.TryGetProperty("quotaDimensions", out var dims) && dims.ValueKind == JsonValueKind.Object)
                         model = GetStringProperty(dims, "model");
                 }
@@ -490,19 +489,19 @@ internal static partial class GeminiClient
         // The plain-language message fills in what the details left out.
         if (GetStringProperty(error, "message") is { } message)
         {
-            var match = MessageQuotaRegex().Match(message);
-            if (match != null && match.Success)
+            var quotaMatch = MessageQuotaRegex().Match(message);
+            if (quotaMatch != null && quotaMatch.Success)
             {
-                quotaMetric ??= match.Groups["metric"].Value;
-                quotaValue ??= match.Groups["limit"].Value;
-                if (match.Groups["model"].Success && model == null)
-                    model = match.Groups["model"].Value;
+                quotaMetric ??= quotaMatch.Groups["metric"].Value;
+                quotaValue ??= quotaMatch.Groups["limit"].Value;
+                if (quotaMatch.Groups["model"].Success && model == null)
+                    model = quotaMatch.Groups["model"].Value;
             }
             if (retrySeconds == null)
             {
-                var match2 = MessageRetryRegex().Match(message);
-                if (match2 != null && match2.Success && double.TryParse(
-                        match2.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds))
+                var retryMatch = MessageRetryRegex().Match(message);
+                if (retryMatch != null && retryMatch.Success && double.TryParse(
+                        retryMatch.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds))
                     retrySeconds = seconds;
             }
         }

@@ -765,7 +765,7 @@ public partial class SummaryPanel : UserControl
     {
         try
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://ai.google.dev/gemini-api/terms?hl=" + Lng.CultureCode) { UseShellExecute = true });
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(GeminiClient.TermsUrl + "?hl=" + Lng.CultureCode) { UseShellExecute = true });
         }
         catch (Exception exception) when (exception is System.ComponentModel.Win32Exception or InvalidOperationException)
         {
