@@ -42,14 +42,13 @@ sealed class Signature
         // The padding is the larger of 1.5 pen widths and 2.5% of the ink's span; a 400 px span
         // with a 3 px pen gives max(4.5, 10) = 10.
         var pad = Math.Max(penWidth * 1.5f, (points.Max(p => p.X) - points.Min(p => p.X)) * 0.025f);
-        float X, Y, minX = points.Min(p => p.X) - pad, minY = points.Min(p => p.Y) - pad, maxX = points.Max(p => p.X) + pad,
+        float minX = points.Min(p => p.X) - pad, minY = points.Min(p => p.Y) - pad, maxX = points.Max(p => p.X) + pad,
             maxY = points.Max(p => p.Y) + pad;
-        X = maxX; Y = maxY;
         // The floor of four pen widths keeps a single dot from giving a zero width and dividing by
         // zero below.
-        var width = Math.Max(X - minX, penWidth * 4);
+        var width = Math.Max(maxX - minX, penWidth * 4);
         // The height floor keeps Aspect above zero for a perfectly flat stroke.
-        var aspect = Math.Max(Y - minY, penWidth) / width;
+        var aspect = Math.Max(maxY - minY, penWidth) / width;
         // WidthPt stays null outside 1.5–16 cm (about 42.5–453.5 pt); 300 px at 96 dpi gives 225
         // pt.
         return new Signature

@@ -170,10 +170,9 @@ public partial class AnnotationPanel : UserControl
         listView.HoverBackColor = hover;
         toolStripTop.Renderer = renderer;
 
-        ToolStripDropDown sortMenu = (ToolStripDropDown)btnSort.DropDown;
         ViewerStripRenderer menuRenderer = new(dark);
         btnMore.DropDown.Renderer = menuRenderer;
-        sortMenu.Renderer = menuRenderer;
+        btnSort.DropDown.Renderer = menuRenderer;
         toolStripTop.BackColor = back;
         labelCount.ForeColor = fore;
         iconColor = icon;
@@ -255,10 +254,9 @@ public partial class AnnotationPanel : UserControl
                 .OrderByDescending(g => g.Key ?? DateTime.MinValue)
                 .Select(g =>
                 {
-                    string key = "d" + (g.Key?.ToString("yyyyMMdd", CultureInfo.InvariantCulture) ?? null);
+                    string key = "d" + g.Key?.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                     string heading = g.Key?.ToString("D", culture) ?? Lng.T("Ohne Datum");
-                    List<AnnotationEntry> entries = [];
-                    entries.AddRange(g.OrderByDescending(e => e.Modified));
+                    List<AnnotationEntry> entries = [.. g.OrderByDescending(e => e.Modified)];
                     return new AnnotationGroup(key, heading, entries);
                 }),
             SortOrder.Author => shown
@@ -269,8 +267,7 @@ public partial class AnnotationPanel : UserControl
                 {
                     string key = "a" + g.Key;
                     string heading = g.Key.Length > 0 ? g.Key : Lng.T("Ohne Autor");
-                    List<AnnotationEntry> entries = [];
-                    entries.AddRange(g.OrderBy(e => e.Page).ThenBy(e => e.Number));
+                    List<AnnotationEntry> entries = [.. g.OrderBy(e => e.Page).ThenBy(e => e.Number)];
                     return new AnnotationGroup(key, heading, entries);
                 }),
             SortOrder.Type => shown
@@ -280,8 +277,7 @@ public partial class AnnotationPanel : UserControl
                 {
                     string key = "t" + g.Key;
                     string heading = g.Key;
-                    List<AnnotationEntry> entries = [];
-                    entries.AddRange(g.OrderBy(e => e.Page).ThenBy(e => e.Number));
+                    List<AnnotationEntry> entries = [.. g.OrderBy(e => e.Page).ThenBy(e => e.Number)];
                     return new AnnotationGroup(key, heading, entries);
                 }),
             _ => shown
@@ -291,8 +287,7 @@ public partial class AnnotationPanel : UserControl
                 {
                     string key = "p" + g.Key.ToString(CultureInfo.InvariantCulture);
                     string heading = string.Format(Lng.T("Seite {0}"), g.Key + 1);
-                    List<AnnotationEntry> entries = [];
-                    entries.AddRange(g.OrderBy(e => e.Number));
+                    List<AnnotationEntry> entries = [.. g.OrderBy(e => e.Number)];
                     return new AnnotationGroup(key, heading, entries);
                 }),
         };
@@ -300,9 +295,7 @@ public partial class AnnotationPanel : UserControl
         listView.EmptyText = all.Count == 0
             ? (loading ? Lng.T("Wird gelesen…") : Lng.T("(keine Anmerkungen)"))
             : Lng.T("Keine passenden Anmerkungen");
-        List<AnnotationGroup> groupList = [];
-        groupList.AddRange(groups);
-        listView.SetGroups(groupList, keepPosition);
+        listView.SetGroups(groups.ToList(), keepPosition);
         btnFilter.Enabled = all.Count > 0 || !filter.IsEmpty;
         UpdateCount(shown.Count);
         UpdateIcons();

@@ -91,11 +91,11 @@ public class AttachmentPanel : UserControl
         // InitializeComponent.
         if (!ToolbarIcons.FontAvailable) return;
         // 16 logical pixels scaled to the control's DPI, e.g. 24 at 150 %.
-        Size logical = new(LogicalToDeviceUnits(16), LogicalToDeviceUnits(16));
-        toolStripTop.ImageScalingSize = logical;
-        foreach ((ToolStripItem item, char glyph) in new[] { ((ToolStripItem)btnOpen, '\uE8E5'), (btnSaveAs, '\uE792'), (btnSaveAll, '\uE838') })
+        Size size = new(LogicalToDeviceUnits(16), LogicalToDeviceUnits(16));
+        toolStripTop.ImageScalingSize = size;
+        foreach ((ToolStripItem item, char glyph) in new[] { (btnOpen, '\uE8E5'), (btnSaveAs, '\uE792'), (btnSaveAll, '\uE838') })
         {
-            item.Image = ToolbarIcons.Get(glyph, logical, iconColor);
+            item.Image = ToolbarIcons.Get(glyph, size, iconColor);
             item.DisplayStyle = ToolStripItemDisplayStyle.Image;
         }
     }

@@ -293,12 +293,12 @@ internal sealed class AnnotationListView : ScrollableControl
     /// <summary>Symbol glyph for an annotation subtype code.</summary>
     private static char GlyphOf(int subtype) => subtype switch
     {
-        1 => '\uE90A',
-        3 => 'T',
-        >= 9 and <= 12 => '\uE7E6',
-        13 => '\uE7C1',
-        15 => '\uE76D',
-        17 => '\uE723',
+        AnnotationAccess.Text => '\uE90A',
+        AnnotationAccess.FreeText => 'T',
+        >= AnnotationAccess.Highlight and <= AnnotationAccess.StrikeOut => '\uE7E6',
+        AnnotationAccess.Stamp => '\uE7C1',
+        AnnotationAccess.Ink => '\uE76D',
+        AnnotationAccess.FileAttachment => '\uE723',
         _ => '\uE70F'
     };
 
@@ -412,7 +412,7 @@ internal sealed class AnnotationListView : ScrollableControl
     {
         var fill = entry.Color ?? Color.FromArgb(0x6E, 0x6E, 0x6E);
         double luminance = (0.299 * fill.R + 0.587 * fill.G + 0.114 * fill.B) / 255;
-        var glyph = luminance > 0.6 ? Color.FromArgb(0x28, 0x28, 0x28) : Color.White;
+        var glyphColor = luminance > 0.6 ? Color.FromArgb(0x28, 0x28, 0x28) : Color.White;
 
         var smoothing = g.SmoothingMode;
         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
@@ -425,20 +425,20 @@ internal sealed class AnnotationListView : ScrollableControl
         }
         g.SmoothingMode = smoothing;
 
-        char c = GlyphOf(entry.Subtype);
+        char glyph = GlyphOf(entry.Subtype);
 
         var hint = g.TextRenderingHint;
         g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
         using var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-        using var textBrush = new SolidBrush(glyph);
-        if (c is 'T' || !ToolbarIcons.FontAvailable)
+        using var textBrush = new SolidBrush(glyphColor);
+        if (glyph is 'T' || !ToolbarIcons.FontAvailable)
         {
             using var font = new Font("Segoe UI", icon.Height * 0.5f, FontStyle.Bold, GraphicsUnit.Pixel);
-            g.DrawString(c == 'T' ? "T" : "•", font, textBrush, icon, format);
+            g.DrawString(glyph == 'T' ? "T" : "•", font, textBrush, icon, format);
         }
         else if (ToolbarIcons.GlyphFont((int)(icon.Height * 0.55f)) is { } symbol)
         {
-            g.DrawString(c.ToString(), symbol, textBrush, icon, format);
+            g.DrawString(glyph.ToString(), symbol, textBrush, icon, format);
         }
 
         g.TextRenderingHint = hint;

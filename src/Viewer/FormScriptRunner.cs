@@ -185,7 +185,6 @@ internal sealed class FormScriptRunner
         {
             if (properties.Count == 0)
                 return;
-            var document = this.document;
             await document.FormSetPropertiesAsync([.. properties.Select(p =>
                 (p.Key, p.Value.Flags, p.Value.Display))]);
         }

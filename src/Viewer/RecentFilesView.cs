@@ -375,7 +375,7 @@ namespace PDFLight.Viewer
         }
 
         /// <summary>Die Grundlinien eines Eintrags, die Kästchenspalte, die Spalten am Rand.</summary>
-        private (Rectangle Check, int Left, int SizeRight, Rectangle Date, Rectangle Size, bool Columns)
+        private (Rectangle Check, int Left, int TextRight, Rectangle Date, Rectangle Size, bool Columns)
             RowLayout(Rectangle bounds)
         {
             Font small = smallFont ?? Font;
@@ -479,7 +479,7 @@ namespace PDFLight.Viewer
         private void PaintColumns(Graphics g, Rectangle bounds)
         {
             Font small = smallFont!;
-            var (check, left, sizeRight, date, size, columns) = RowLayout(bounds);
+            var (check, left, textRight, date, size, columns) = RowLayout(bounds);
             var files = VisibleEntries();
             int checkedCount = files.Count(e => checkedKeys.Contains(e.Key));
             DrawCheckBox(g, check, checkedCount == 0 ? CheckState.Unchecked
@@ -532,7 +532,7 @@ namespace PDFLight.Viewer
                 using var brush = new SolidBrush(background);
                 g.FillRectangle(brush, bounds);
             }
-            var (check, left, sizeRight, date, size, columns) = RowLayout(bounds);
+            var (check, left, textRight, date, size, columns) = RowLayout(bounds);
             if (hot || checkedKeys.Count > 0)
                 DrawCheckBox(g, check, checkedEntry ? CheckState.Checked : CheckState.Unchecked);
             var thumb = new Rectangle(check.Right, bounds.Y + (bounds.Height - Scale(ThumbBox)) / 2,
@@ -540,12 +540,12 @@ namespace PDFLight.Viewer
             PaintThumbnail(g, entry, thumb);
             Font font = Font, small = smallFont!;
             var color = entry.Exists ? ForeColor : SecondaryForeColor;
-            var textRight = Math.Max(Scale(20), sizeRight - left);
+            var textWidth = Math.Max(Scale(20), textRight - left);
             int blockHeight = font.Height + Scale(4) + small.Height;
             int top = bounds.Y + (bounds.Height - blockHeight) / 2;
-            TextRenderer.DrawText(g, Ellipsize(entry.Title, font, textRight), font,
+            TextRenderer.DrawText(g, Ellipsize(entry.Title, font, textWidth), font,
                 new Point(left, top), color, TextFlags);
-            TextRenderer.DrawText(g, Ellipsize(entry.Location, small, textRight), small,
+            TextRenderer.DrawText(g, Ellipsize(entry.Location, small, textWidth), small,
                 new Point(left, top + font.Height + Scale(4)), SecondaryForeColor, TextFlags);
             if (!columns)
                 return;
